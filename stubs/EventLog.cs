@@ -4,7 +4,7 @@
 using System.IO;
 
 namespace System.Diagnostics {
-    public class EventLog {
+    public class EventLog : IDisposable {
         public string Source { get; set; }
         public string Log { get; set; }
 
@@ -16,6 +16,10 @@ namespace System.Diagnostics {
         public void WriteEntry(string message) {
             string root = Environment.GetEnvironmentVariable("EVENTLOG_DIR");
             File.AppendAllText(Path.Combine(root, Log, "entries.log"), Source + ": " + message + Environment.NewLine);
+        }
+
+        // Each entry is appended and closed at once, so there is no handle to release.
+        public void Dispose() {
         }
     }
 }

@@ -23,7 +23,7 @@ namespace RemoveAPP {
         public static void Delete_CLV0002() {
             string oem_clv = "";
             try {
-                Process cmd = new Process();
+                using Process cmd = new Process();
                 cmd.StartInfo.CreateNoWindow = true;
                 cmd.StartInfo.RedirectStandardOutput = true;
                 cmd.StartInfo.UseShellExecute = false;
@@ -112,7 +112,7 @@ namespace RemoveAPP {
                  || !EventLog.Exists("PowerBiosServerLog")) {
                 return false;
             }
-            EventLog out_log = new EventLog();
+            using EventLog out_log = new EventLog();
             out_log.Source = "PowerBIOSServer_Out";
             out_log.Log = "OutLog";
             out_log.WriteEntry(log);

@@ -180,7 +180,7 @@ namespace RunAutoInstall
                 {
                     Directory.CreateDirectory(_folderPath);
                 }
-                File.Create(_filePath);
+                File.Create(_filePath).Dispose();
             }
         }
 
@@ -205,6 +205,10 @@ namespace RunAutoInstall
                 p.StartInfo.FileName = file;
                 if (arguments != null) p.StartInfo.Arguments = arguments;
                 p.Start();
+                // Both pipes are read as the script writes, so a script with a lot of output can't
+                // block on a full pipe.
+                p.BeginOutputReadLine();
+                p.BeginErrorReadLine();
                 // Blocks until the script exits, so scripts run one at a time.
                 p.WaitForExit();
                 p.Dispose();
@@ -370,7 +374,7 @@ namespace RunAutoInstall
         }
         public static void UWPs_Ready()
         {
-            PowerShell PowerShellInstance = PowerShell.Create();
+            using PowerShell PowerShellInstance = PowerShell.Create();
             // Re-registers every installed package matching the wildcard for all users. Errors are
             // not inspected.
             string cmd = "Get-AppxPackage -AllUsers *CLEVOCO* | Foreach {Add-AppxPackage -DisableDevelopmentMode -Register \"$($_.InstallLocation)\\AppxManifest.xml\"}";
@@ -386,7 +390,7 @@ namespace RunAutoInstall
             if (!EventLog.Exists("OutLog") || !EventLog.Exists("PowerBiosServerLog"))
                 return false;
 
-            EventLog evLog = new EventLog();
+            using EventLog evLog = new EventLog();
             evLog.Source = "PowerBIOSServer_Out";
             evLog.Log = "OutLog";
             evLog.WriteEntry(log);
