@@ -1,4 +1,4 @@
-#:project ../001_NorriVan/NorriVan.csproj
+#:project ../NorriVan/NorriVan.csproj
 // Fills the two NorriVan data classes and prints what they hold: run with
 // dotnet run examples/FeatureDefExample.cs
 using System;

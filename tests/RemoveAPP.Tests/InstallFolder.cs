@@ -45,7 +45,7 @@ namespace RemoveAPP.Tests {
 
         /// <summary>Starts the built RemoveAPP from install/RemoveAPP with the stand-ins in front.</summary>
         public void Run() {
-            string program = Path.Combine(Repo, "002_RemoveAPP", "bin", Configuration, "net10.0", "RemoveAPP");
+            string program = Path.Combine(Repo, "RemoveAPP", "bin", Configuration, "net10.0", "RemoveAPP");
             var start = new ProcessStartInfo(program) {
                 WorkingDirectory = At("install/RemoveAPP"),
                 RedirectStandardOutput = true,
@@ -67,7 +67,7 @@ namespace RemoveAPP.Tests {
         }
 
         static string FindRepo(string folder) {
-            while (!Directory.Exists(Path.Combine(folder, "002_RemoveAPP"))) {
+            while (!Directory.Exists(Path.Combine(folder, "RemoveAPP"))) {
                 folder = Path.GetDirectoryName(folder);
             }
             return folder;
