@@ -31,7 +31,7 @@ namespace RunAutoInstall
 
         public static int GetDCHU_Data(int command, ref int data)
         {
-            return GetDCHU_Data_Integer(Convert.ToInt32(command), ref data);
+            return GetDCHU_Data_Integer(command, ref data);
         }
 
         /// <summary>
@@ -40,8 +40,7 @@ namespace RunAutoInstall
         /// </summary>
         public static int SetDCHU_Data(string strData)
         {
-            Int32 _cmd;
-            _cmd = Convert.ToInt32(strData);
+            Int32 _cmd = Convert.ToInt32(strData);
 
             byte[] OutputBuffer = new byte[256];
             OutputBuffer[0] = Convert.ToByte(strData);

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Diagnostics;
-using System.Security.AccessControl;
-using System.Security.Principal;
 using System.Threading;
 using Windows.System;
 using System.Collections;
@@ -42,20 +40,13 @@ namespace RunAutoInstall
             var version = FileVersionInfo.GetVersionInfo(System.Reflection.Assembly.GetExecutingAssembly().Location).FileVersion;
             WriteDbgLog2Outlog("RunAutoInstall Version=" + version);
 
-            int productID;
-            productID = GetProductID_PCI();
+            int productID = GetProductID_PCI();
             // Only the listed IDs get PG_DISABLED. Any other ID is just logged.
             switch (productID)
             {
                 case 0x7A11:
-                    SetPG_DISABLED();
-                    break;
                 case 0x7A14:
-                    SetPG_DISABLED();
-                    break;
                 case 0x7A21:
-                    SetPG_DISABLED();
-                    break;
                 case 0x7A24:
                     SetPG_DISABLED();
                     break;
@@ -211,7 +202,6 @@ namespace RunAutoInstall
                 p.BeginErrorReadLine();
                 // Blocks until the script exits, so scripts run one at a time.
                 p.WaitForExit();
-                p.Dispose();
 
             }
             catch (Exception ex)
@@ -359,7 +349,7 @@ namespace RunAutoInstall
         {
             using (PowerShell PowerShellInstance = PowerShell.Create())
             {
-                System.Console.WriteLine("add-appxpackage " + file.ToString());
+                System.Console.WriteLine("add-appxpackage " + file);
                 PowerShellInstance.AddCommand("Add-AppxPackage").AddParameter("Path", file);
                 PowerShellInstance.Invoke();
                 PSDataCollection<ErrorRecord> errors = PowerShellInstance.Streams.Error;
@@ -447,7 +437,7 @@ namespace RunAutoInstall
             byte[] rBuffer = new byte[256];
             DCHU.GetDCHU_Data(13, ref rBuffer[0]);
             // The low nibble gives a value from 0 to 15.
-            return ((rBuffer[15] & 0x0F));
+            return rBuffer[15] & 0x0F;
         }
     }
 }
