@@ -410,26 +410,26 @@ namespace RunAutoInstall
             }
         }
 
-        private static void BIOSSpecialFeature_v0_0(byte[] offset)
+        private static void BIOSSpecialFeature_v0_0(byte[] oBuffer)
         {
             int wmi16 = DCHU.GetWMI(0x10);
             GetWMIFlag(0x10, wmi16);
         }
 
-        private static void BIOSSpecialFeature_v1_0(byte[] offset)
+        private static void BIOSSpecialFeature_v1_0(byte[] oBuffer)
         {
             // Little-endian assembly: bytes 6 to 9 of 7A 00 00 00 give 0x7A.
-            int WMI_122 = offset[9] << 24 | offset[8] << 16 | offset[7] << 8 | offset[6];
-            int WMI_96 = offset[11] << 8 | offset[10];
-            int WMI_16 = offset[14] << 8 | offset[13];
+            int WMI_122 = oBuffer[9] << 24 | oBuffer[8] << 16 | oBuffer[7] << 8 | oBuffer[6];
+            int WMI_96 = oBuffer[11] << 8 | oBuffer[10];
+            int WMI_16 = oBuffer[14] << 8 | oBuffer[13];
 
-            int wmi16 = DCHU.GetWMI(WMI_122);
+            int wmiData = DCHU.GetWMI(WMI_122);
             // Only the 0x10 call gets past GetWMIFlag's guard, so the flags come from bytes 13 and
             // 14.
-            GetWMIFlag(0x7a, wmi16);
+            GetWMIFlag(0x7a, wmiData);
             GetWMIFlag(0x10, WMI_16);
-            wmi16 = DCHU.GetWMI(WMI_96);
-            GetWMIFlag(0x60, wmi16);
+            wmiData = DCHU.GetWMI(WMI_96);
+            GetWMIFlag(0x60, wmiData);
         }
         //for keyboard, get bit0~3(Garnelia-MB0,BLC,MB1, Singlecolor) from WMI 13
         private static int GetWmi13andReturnKBType()
